@@ -69,10 +69,10 @@ namespace AppUninstaller
                     if (!IsKept(TrackLine)) //Make sure it isn't the Windows Store, Calculator or DesktopAppInstaller
                         writer.WriteLine(TrackLine); //Write it in the file
                 }
-                // "Paketname : " is 9 letters plus " : ", 11 characters.
+                // "Paketname : " is 9 letters plus " : ", 12 characters.
                 if (TrackLine.Contains("Paketname")) //Same as before, but for non-English and non-US systems
                 {
-                    TrackLine = TrackLine.Remove(0, 11);
+                    TrackLine = TrackLine.Remove(0, 12);
                     if (!IsKept(TrackLine))
                         writer.WriteLine(TrackLine);
                 }
@@ -125,8 +125,8 @@ namespace AppUninstaller
             reader.Close();
             TidiedApps.Close();
             // Both lists are deleted only after every removal has finished.
-            File.Delete(@"C:\Windows\Temp\InstalledAppsTemp.txt");
-            File.Delete(@"C:\Windows\Temp\InstalledApps.txt");
+            File.Delete(Path.Combine(@"C:\Windows\Temp", "InstalledAppsTemp.txt"));
+            File.Delete(Path.Combine(@"C:\Windows\Temp", "InstalledApps.txt"));
         }
     }
 }
