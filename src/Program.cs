@@ -120,6 +120,7 @@ namespace AppUninstaller
                 // output pipe.
                 Task.StandardOutput.ReadToEnd();
                 Task.WaitForExit();
+                Task.Dispose();
             }
             Console.WriteLine("Cleaning up again...");
             reader.Close();
