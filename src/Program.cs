@@ -89,7 +89,7 @@ namespace AppUninstaller
             StreamReader reader = new StreamReader(TidiedApps);
             string temp;
             List<string> Packages = new List<string>(); //Var for storing package names in for main run
-            string InputFile2 = ""; //Var for storing commands in for additional cleanup run
+            string CleanupCommands = ""; //Var for storing commands in for additional cleanup run
             while (!reader.EndOfStream)
             {
                 temp = reader.ReadLine();
@@ -99,7 +99,7 @@ namespace AppUninstaller
                 Console.WriteLine("Going to remove " + temp + "...");
             }
             Console.WriteLine("Cleaning up...");
-            ProcessStartInfo TaskInfo2 = new ProcessStartInfo("cmd", "/c " + InputFile2);
+            ProcessStartInfo TaskInfo2 = new ProcessStartInfo("cmd", "/c " + CleanupCommands);
             TaskInfo2.RedirectStandardOutput = true;
             TaskInfo2.UseShellExecute = false;
             TaskInfo2.CreateNoWindow = false;
